@@ -138,9 +138,9 @@ public partial class StormFixes
 		int c = 0;
 		while (c < room.abstractRoom.entitiesInDens.Count)
 		{
-			AbstractCreature AbsCreature = room.abstractRoom.entitiesInDens[c] as AbstractCreature;
-			AbsCreature.LoseAllStuckObjects();
-			if (AbsCreature.realizedObject == null || AbsCreature.creatureTemplate.type == CreatureTemplate.Type.Slugcat)
+			AbstractCreature? AbsCreature = room.abstractRoom.entitiesInDens[c] as AbstractCreature;
+			AbsCreature?.LoseAllStuckObjects();
+			if (AbsCreature == null || AbsCreature.realizedObject == null || AbsCreature.creatureTemplate.type == CreatureTemplate.Type.Slugcat)
 			{
 			}
 			else
@@ -283,7 +283,7 @@ public partial class StormFixes
 
 	/// <summary>
 	/// NPC slugcats are fed to full and teleported near pos; other realized objects are placed in a
-	/// row to the right.
+	/// row to the right of pos's tile.
 	/// </summary>
 	private void placeMyFriends(Room room, Vector2 pos)
 	{
@@ -307,7 +307,7 @@ public partial class StormFixes
 				else
 				{ // anything that isn't a slugcat should be grabbed and plonked down somewhere. 
 					num++;
-					abs.Move(new WorldCoordinate(room.abstractRoom.index, Mathf.RoundToInt(pos.x) + num, Mathf.RoundToInt(pos.y), -1));
+					abs.Move(new WorldCoordinate(room.abstractRoom.index, room.GetTilePosition(pos).x + num, room.GetTilePosition(pos).y, -1));
 				}
 			}
 		}

@@ -29,8 +29,8 @@ public partial class StormFixes
 		cursor.Emit(OpCodes.Ldarg_0);
 		cursor.EmitDelegate((int val,PlayerGraphics graphicsModule) => {
 			Player? player = graphicsModule?.player;
-			// NPCs count as true, and other players keep their original nonzero test.
-			return (player != null && player.isNPC) || val != 0;
+			// NPCs count as zero, so they do not branch away, and other players keep their original nonzero test.
+			return (player == null || !player.isNPC) && val != 0;
 		});
 		}catch (Exception ex) {
 				Logger.LogError("playerGraphicsCtorILHook encountered an error : "  + ex);

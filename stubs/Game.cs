@@ -179,6 +179,7 @@ public class Room
 	}
 	public List<Player> PlayersInRoom => game.Players.Select(player => player.realizedCreature as Player).Where(player => player != null && player.room == this).ToList();
 	public WorldCoordinate ToWorldCoordinate(IntVector2 pos) => new WorldCoordinate(abstractRoom.index, pos.x, pos.y, -1);
+	public IntVector2 GetTilePosition(Vector2 pos) => new IntVector2((int)MathF.Floor(pos.x / 20f), (int)MathF.Floor(pos.y / 20f));
 	public void AddObject(UpdatableAndDeletable obj)
 	{
 		obj.room = this;

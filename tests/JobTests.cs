@@ -215,6 +215,7 @@ public class JobTests
 		Lizard(world, "MS_HEART", default);
 		world.Item("MS_HEART", "EnergyCell", item => new EnergyCell(item));
 		world.Player("MS_HEART", default);
+		world.Room("MS_HEART").abstractRoom.entitiesInDens.Add(new AbstractPhysicalObject(world.world, new AbstractPhysicalObject.AbstractObjectType("Rock"), null, default));
 		world.Item("MS_CORE", "Rock", item => new PhysicalObject(item));
 		List<AbstractPhysicalObject> den = world.Room("MS_bitterstart").abstractRoom.entities;
 		var warp = new MSCRoomSpecificScript.MS_HEARTWARP { room = world.Room("MS_HEART"), fadeOut = new FadeOut { fade = 0.5f }, afterFadeTime = 120 };
@@ -257,15 +258,16 @@ public class JobTests
 		Player pup = world.Player("MS_bitterstart", default, npc: true);
 		pup.CurrentFood = 2;
 		pup.Malnourished = true;
+		world.Item("MS_bitterstart", "Rock", item => new PhysicalObject(item));
 		SaveState save = world.game.GetStorySession.saveState;
 		save.savedObjects.Add("Spear|5.1.1.-1");
 		save.savedFriendCreatures.Add("GreenLizard|5.1.1.-1");
 		var den = new MSCRoomSpecificScript.MS_bitterstart { room = world.Room("MS_bitterstart"), waitCounter = 1 };
 		den.Update(false);
-		Assert.Equal(2, world.Room("MS_bitterstart").abstractRoom.entities.Count);
+		Assert.Equal(3, world.Room("MS_bitterstart").abstractRoom.entities.Count);
 		player.firstChunk.pos.x = 600f;
 		den.Update(false);
-		Assert.Equal(new[] { "GreenLizard|0.35.15.-1", "Spear|0.35.15.-1" }, world.Room("MS_bitterstart").abstractRoom.entities.Skip(2).Select(obj => obj.ToString()));
+		Assert.Equal(new[] { "GreenLizard|0.35.15.-1", "Spear|0.35.15.-1", "Rock|0.36.15.-1" }, world.Room("MS_bitterstart").abstractRoom.entities.Skip(2).Select(obj => obj.ToString()));
 		Assert.Equal((7, false), (pup.CurrentFood, pup.Malnourished));
 		Assert.True(Custom.DistLess(pup.firstChunk.pos, new Vector2(700f, 300f), 1.01f));
 	}
