@@ -19,29 +19,29 @@ public static class PriorityThreatTracker
         // in case of screw-ups
         mostThreatenedInRoom ??= playerThreats[0];
 
-        foreach (var player in playerThreats)
+        foreach (var tracker in playerThreats)
         {
-            if (player.playerNumber >= game.Players.Count)
+            if (tracker.playerNumber >= game.Players.Count)
                 break;
 
             // Ends the whole update, not just this slot, when this player or the current pick is
             // not realized.
-            if (game.Players[player.playerNumber].realizedCreature is not Player p || game.Players[mostThreatenedInRoom.playerNumber].realizedCreature is not Player pla)
+            if (game.Players[tracker.playerNumber].realizedCreature is not Player player || game.Players[mostThreatenedInRoom.playerNumber].realizedCreature is not Player mostThreatenedPlayer)
                 return;
 
-            player.Update(game);
+            tracker.Update(game);
 
-            if (pla.dead)
+            if (mostThreatenedPlayer.dead)
                 mostThreatenedInRoom.currentThreat = 0;
 
             // A living player in the camera room replaces any pick outside it, otherwise only by
             // strictly higher threat.
-            if (!p.dead && player.room == camRoom && (
+            if (!player.dead && tracker.room == camRoom && (
                     mostThreatenedInRoom.room != camRoom ||
-                    (player.threat > mostThreatenedInRoom.threat && mostThreatenedInRoom.room == camRoom)
+                    (tracker.threat > mostThreatenedInRoom.threat && mostThreatenedInRoom.room == camRoom)
                 ))
             {
-                mostThreatenedInRoom = player;
+                mostThreatenedInRoom = tracker;
             }
         }
     }

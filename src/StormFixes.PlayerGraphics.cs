@@ -27,10 +27,10 @@ public partial class StormFixes
 		cursor.Index--; // step back in front of the branch
 
 		cursor.Emit(OpCodes.Ldarg_0);
-		cursor.EmitDelegate((int val,PlayerGraphics graphicsModule) => {
+		cursor.EmitDelegate((int playerNumber,PlayerGraphics graphicsModule) => {
 			Player? player = graphicsModule?.player;
 			// NPCs count as zero, so they do not branch away, and other players keep their original nonzero test.
-			return (player == null || !player.isNPC) && val != 0;
+			return (player == null || !player.isNPC) && playerNumber != 0;
 		});
 		}catch (Exception ex) {
 				Logger.LogError("playerGraphicsCtorILHook encountered an error : "  + ex);

@@ -110,15 +110,15 @@ public partial class StormFixes : BaseUnityPlugin
                 { }
 				else
 				{
-				var d = StormTweaksCWTS.getPlayerVals(playersInRoom[x]);
-				float[] arr = d.breathFac;
-				arr[1] = arr[0];
-				arr[3] = arr[2];
+				var data = StormTweaksCWTS.getPlayerVals(playersInRoom[x]);
+				float[] breathFac = data.breathFac;
+				breathFac[1] = breathFac[0];
+				breathFac[3] = breathFac[2];
 				// 0 at 0.5 or more air, 1 at 0.2 or less.
-				arr[0] = Mathf.InverseLerp(0.5f, 0.2f, playersInRoom[x].airInLungs); // prepare breath value storage
+				breathFac[0] = Mathf.InverseLerp(0.5f, 0.2f, playersInRoom[x].airInLungs); // prepare breath value storage
 				// Phase step grows from 1/40 to 1/4 per tick as air runs out, so breathing
 				// quickens.
-				arr[2] += 1f / Mathf.Lerp(40f, 4f, arr[0]); // used for breathing effect
+				breathFac[2] += 1f / Mathf.Lerp(40f, 4f, breathFac[0]); // used for breathing effect
 				}
 			}
 		}

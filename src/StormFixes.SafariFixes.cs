@@ -35,7 +35,7 @@ public partial class StormFixes
 		    cursor.GotoNext((Instruction instruction) => instruction.MatchCallvirt<Player.SlugOnBack>("SlugToHand"));
 
 
-		    ILCursor cursor2 = new ILCursor(cursor);
+		    ILCursor targetCursor = new ILCursor(cursor);
 		    // Moves back to the slugcat field load, so the ret/ldarg/ldfld sequence is searched
 		    // from there.
 		    cursor.GotoPrev((Instruction instruction) => instruction.MatchLdfld<Player.SlugOnBack>("slugcat"));
@@ -47,10 +47,10 @@ public partial class StormFixes
 
 		    // Skips one instruction past the matched field load before inserting.
 		    cursor.Index++;
-		    cursor2.Index = cursor.Index;
+		    targetCursor.Index = cursor.Index;
 		    // The branch target is the first ret after the insert point.
-		    cursor2.GotoNext((Instruction instruction) => instruction.MatchRet());
-		    cursor2.MarkLabel(target);
+		    targetCursor.GotoNext((Instruction instruction) => instruction.MatchRet());
+		    targetCursor.MarkLabel(target);
 		    cursor.Emit(OpCodes.Ldarg_0);
 		    cursor.EmitDelegate((Player slugcat) =>
 		    {
@@ -264,7 +264,7 @@ public partial class StormFixes
 		// these are used to define stuff relative to bitter's den area for replacing things
 		Vector2 pos = new Vector2(35f, 15f);
 		Vector2 lifeLineBreakoff = new Vector2(700f, 300f);
-		IntVector2 intVector = new IntVector2(35, 15); // points in bitter's den to spawn items and creatures relative to the den 
+		IntVector2 denTile = new IntVector2(35, 15); // points in bitter's den to spawn items and creatures relative to the den 
 		AbstractCreature? abstractPlayer = self.room.game.FirstAlivePlayer;
 		Player? realizedPlayer = self.room.game.Players.Count > 0 && abstractPlayer != null ? abstractPlayer.realizedCreature as Player : null;
 		// Spawns saved contents only while the player is on-screen at the first camera, left of
@@ -273,9 +273,9 @@ public partial class StormFixes
 			!realizedPlayer.inShortcut && realizedPlayer.firstChunk.pos.x <= lifeLineBreakoff.x &&
 			self.room.game.cameras[0].currentCameraPosition == 0 && self.fadeIn == null)
 		{
-			self.room.game.SpawnCritters(self.room.game.GetStorySession.saveState.GrabSavedCreatures(abstractPlayer, self.room.ToWorldCoordinate(intVector)),
+			self.room.game.SpawnCritters(self.room.game.GetStorySession.saveState.GrabSavedCreatures(abstractPlayer, self.room.ToWorldCoordinate(denTile)),
 				abstractPlayer);
-			self.room.game.SpawnObjs(self.room.game.GetStorySession.saveState.GrabSavedObjects(abstractPlayer, self.room.ToWorldCoordinate(intVector)));
+			self.room.game.SpawnObjs(self.room.game.GetStorySession.saveState.GrabSavedObjects(abstractPlayer, self.room.ToWorldCoordinate(denTile)));
 			placeMyFriends(self.room, lifeLineBreakoff);
 		}
 		orig.Invoke(self, eu);
@@ -287,7 +287,7 @@ public partial class StormFixes
 	/// </summary>
 	private void placeMyFriends(Room room, Vector2 pos)
 	{
-		int num = 0; // counter, offsets each moved object from the spawn position
+		int offset = 0; // counter, offsets each moved object from the spawn position
 		for (int i = 0; i < room.physicalObjects.Length; i++)
 		{
 			for (int j = 0; j < room.physicalObjects[i].Count; j++)
@@ -306,8 +306,8 @@ public partial class StormFixes
 				}
 				else
 				{ // anything that isn't a slugcat should be grabbed and plonked down somewhere. 
-					num++;
-					abs.Move(new WorldCoordinate(room.abstractRoom.index, room.GetTilePosition(pos).x + num, room.GetTilePosition(pos).y, -1));
+					offset++;
+					abs.Move(new WorldCoordinate(room.abstractRoom.index, room.GetTilePosition(pos).x + offset, room.GetTilePosition(pos).y, -1));
 				}
 			}
 		}

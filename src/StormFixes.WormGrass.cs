@@ -13,7 +13,7 @@ public partial class StormFixes
 	private void wormgrassPatchUpdateHook(ILContext il)
 	{
 		try{
-		float xmultiplier = 10f;
+		float xMultiplier = 10f;
 		float yMultiplier = 15f; //these were tuned already
 		float tipMultiplier = 5f; // ^
 
@@ -45,10 +45,10 @@ public partial class StormFixes
 						// A segment only moves when it overlaps a chunk that is actually moving.
 						if(Custom.DistLess(b.pos, s.pos, b.rad + s.rad) && b.vel.magnitude > 0.01f){
 							// Example: with b.vel.x=20 the segment gains 2 and the tip gains 0.4.
-							s.vel.x += b.vel.x / xmultiplier;
+							s.vel.x += b.vel.x / xMultiplier;
 							s.vel.y += b.vel.y / yMultiplier;
 							s.vel += Custom.RNV();
-							w.vel.x += b.vel.x / (xmultiplier * tipMultiplier);
+							w.vel.x += b.vel.x / (xMultiplier * tipMultiplier);
 							w.vel.y += b.vel.y / (yMultiplier * tipMultiplier);
 							w.vel += Custom.RNV();
 						}
@@ -67,10 +67,10 @@ public partial class StormFixes
 					foreach(WormGrass.Worm.Segment s in w.segments)
 					{
 						if(Custom.DistLess(b.pos, s.pos, b.rad + s.rad) && b.vel.magnitude > 0.01f){
-							s.vel.x += b.vel.x / xmultiplier;
+							s.vel.x += b.vel.x / xMultiplier;
 							s.vel.y += b.vel.y / yMultiplier;
 							s.vel += Custom.RNV();
-							w.vel.x += b.vel.x / (xmultiplier * tipMultiplier);
+							w.vel.x += b.vel.x / (xMultiplier * tipMultiplier);
 							w.vel.y += b.vel.y / (yMultiplier * tipMultiplier);
 							w.vel += Custom.RNV();
 						}

@@ -20,10 +20,10 @@ namespace StormFixes
 		private void tentaclePlantUpdateHook(On.TentaclePlant.orig_Update orig, TentaclePlant self, bool eu)
 		{
 			Tentacle.TentacleChunk[] chunks = self.tentacle.tChunks;
-			int num = chunks.Length;
+			int chunkCount = chunks.Length;
 			orig.Invoke(self, eu);
 			// Index 4 is read just below, so at least five chunks must exist.
-			if(num > 4) // this check just makes sure it's above the minimum required for the shader effects
+			if(chunkCount > 4) // this check just makes sure it's above the minimum required for the shader effects
 			{
 				self.mainBodyChunk.rotationChunk = new BodyChunk(self,2,chunks[4].pos,0,0);
 			}
@@ -35,21 +35,21 @@ namespace StormFixes
 			orig.Invoke(self);
 			// Captured before this frame's update, so the tracker takes on last frame's most
 			// threatened player.
-			ThreatDetermination temp = PriorityThreatTracker.mostThreatenedInRoom;
+			ThreatDetermination lastMostThreatened = PriorityThreatTracker.mostThreatenedInRoom;
 			// In single player the vanilla tracker is left alone.
 			if(self.musicPlayer.manager.currentMainLoop is RainWorldGame game && game.Players.Count > 1)
 			{
 			PriorityThreatTracker.Update(game);
-			if(temp != null)
+			if(lastMostThreatened != null)
 			{
 				// Keeps this tracker's own threat level while switching it to the other player's
 				// determination, so music does not jump.
-				float t = self.threatDetermine.currentThreat;
-				self.playerNumber = temp.playerNumber;
-				self.threatDetermine = temp;
-				self.threatDetermine.currentThreat = t;
+				float ownThreat = self.threatDetermine.currentThreat;
+				self.playerNumber = lastMostThreatened.playerNumber;
+				self.threatDetermine = lastMostThreatened;
+				self.threatDetermine.currentThreat = ownThreat;
 				// A dead focused player would keep driving the music, so threat is forced to zero.
-				if(game.Players[temp.playerNumber].realizedCreature is Player p && p.dead)
+				if(game.Players[lastMostThreatened.playerNumber].realizedCreature is Player p && p.dead)
 				{
 					self.currentThreat = 0;
 					self.currentMusicAgnosticThreat = 0;
@@ -66,14 +66,14 @@ namespace StormFixes
 			orig.Invoke(self,sLeaser,rCam,timeStacker, camPos);
 			List<Player> players = self.room.PlayersInRoom;
 			// A fresh array each frame, so slots past the live player count stay zero.
-			Vector4[] array = new Vector4[MAX_PLAYERS];
+			Vector4[] slugcatData = new Vector4[MAX_PLAYERS];
 			for(int i = 0; i < Mathf.Min(players.Count, MAX_PLAYERS); i++)
 			{
 				if(players[i].dead) // zero out the dead
 				{
-					array[i].x = 0f;
-					array[i].y = 0f;
-					array[i].z = 0f;
+					slugcatData[i].x = 0f;
+					slugcatData[i].y = 0f;
+					slugcatData[i].z = 0f;
 				}
 				else
 				{
@@ -83,16 +83,16 @@ namespace StormFixes
 					float t = Mathf.Lerp(data.breathFac[1], data.breathFac[0], timeStacker);
 					// At t=0 the pulse is a flat 1; at t=1 it swings between 0.5 and 1.0 as the
 					// sine runs from -1 to 1.
-					float num3 = Mathf.Lerp(1f, 0.75f + 0.25f *
+					float breathPulse = Mathf.Lerp(1f, 0.75f + 0.25f *
 						Mathf.Sin(Mathf.Lerp(data.breathFac[3], data.breathFac[2], timeStacker) * 2f), t);
-					Vector2 b = Vector2.Lerp(players[i].mainBodyChunk.lastPos, players[i].mainBodyChunk.pos, timeStacker) - camPos;
-					// Example: b.x=683 on a 1366 wide screen gives 0.5.
-					array[i].x = Mathf.InverseLerp(0f, rCam.sSize.x, b.x);
-					array[i].y = Mathf.InverseLerp(0f, rCam.sSize.y, b.y);
-					array[i].z = num3;
+					Vector2 screenPos = Vector2.Lerp(players[i].mainBodyChunk.lastPos, players[i].mainBodyChunk.pos, timeStacker) - camPos;
+					// Example: screenPos.x=683 on a 1366 wide screen gives 0.5.
+					slugcatData[i].x = Mathf.InverseLerp(0f, rCam.sSize.x, screenPos.x);
+					slugcatData[i].y = Mathf.InverseLerp(0f, rCam.sSize.y, screenPos.y);
+					slugcatData[i].z = breathPulse;
                 }
 			}
-		Shader.SetGlobalVectorArray(Shader.PropertyToID("_slugcatData"), array);
+		Shader.SetGlobalVectorArray(Shader.PropertyToID("_slugcatData"), slugcatData);
 		}
 
 		private void waterInitSpritesHook(ILContext il)
