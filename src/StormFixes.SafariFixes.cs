@@ -84,9 +84,8 @@ public partial class StormFixes
 			}
 			else
 			{
-				AbstractPhysicalObject? newAbsObj = null;
 				// The object is copied through its save string, and the original is left in place.
-				newAbsObj = SaveState.AbstractPhysicalObjectFromString(AbsObj.world, AbsObj.ToString());
+				AbstractPhysicalObject? newAbsObj = SaveState.AbstractPhysicalObjectFromString(AbsObj.world, AbsObj.ToString());
 				if (newAbsObj == null)
 				{
 					Debug.Log("Storm's Fixes (entities): "+AbsObj.realizedObject.ToString() + " failed to copy and is null");
@@ -123,10 +122,9 @@ public partial class StormFixes
 				{
 					newCreature.Abstractize(newCreature.pos); // force abstract before move to avoid crash
 					newCreature.Move(new WorldCoordinate(room.world.GetAbstractRoom("MS_bitterstart").index, 35 + offset, 13, -1));
-					if (newCreature.realizedObject is Player)
+					if (newCreature.realizedObject is Player player)
 					{
-						int val = (newCreature.realizedObject as Player).MaxFoodInStomach - (newCreature.realizedObject as Player).CurrentFood;
-						(newCreature.realizedObject as Player).SuperHardSetPosition(new Vector2(35f, 13f) + Custom.RNV());
+						player.SuperHardSetPosition(new Vector2(35f, 13f) + Custom.RNV());
 					}
 					Debug.Log("Storm's Fixes: Moving Creature - " + newCreature.ToString() + ", New Coord is " + newCreature.pos.ToString());
 					offset++;
@@ -154,10 +152,9 @@ public partial class StormFixes
 				{
 					newCreature.Abstractize(newCreature.pos); // force abstract before move to avoid crash
 					newCreature.Move(new WorldCoordinate(room.world.GetAbstractRoom("MS_bitterstart").index, 35 + offset, 13, -1));
-					if (newCreature.realizedObject is Player)
+					if (newCreature.realizedObject is Player player)
 					{
-						int val = (newCreature.realizedObject as Player).MaxFoodInStomach - (newCreature.realizedObject as Player).CurrentFood;
-						(newCreature.realizedObject as Player).SuperHardSetPosition(new Vector2(35f, 13f) + Custom.RNV());
+						player.SuperHardSetPosition(new Vector2(35f, 13f) + Custom.RNV());
 					}
 					Debug.Log("Storm's Fixes: Moving Den Creature - " + newCreature.ToString() + ", New Coord is " + newCreature.pos.ToString());
 					offset++;
@@ -262,7 +259,6 @@ public partial class StormFixes
 	{
 		// spawn the objects from bitter's den!
 		// these are used to define stuff relative to bitter's den area for replacing things
-		Vector2 pos = new Vector2(35f, 15f);
 		Vector2 lifeLineBreakoff = new Vector2(700f, 300f);
 		IntVector2 denTile = new IntVector2(35, 15); // points in bitter's den to spawn items and creatures relative to the den 
 		AbstractCreature? abstractPlayer = self.room.game.FirstAlivePlayer;
@@ -293,16 +289,16 @@ public partial class StormFixes
 			for (int j = 0; j < room.physicalObjects[i].Count; j++)
 			{
 				AbstractPhysicalObject abs = room.physicalObjects[i][j].abstractPhysicalObject;
-				if (abs.realizedObject == null || (abs.realizedObject is Player && !(abs.realizedObject as Player).isNPC))
+				if (abs.realizedObject == null || (abs.realizedObject is Player player && !player.isNPC))
 				{ // leave unrealized objects and real players alone
 				}
-				else if (abs.realizedObject is Player && (abs.realizedObject as Player).isNPC)
+				else if (abs.realizedObject is Player npc && npc.isNPC)
 				{ // handle a player by finding out how many food they need and then give it to them
 					// If the NPC is already over max, the Max below keeps the food added at zero.
-					int val = (abs.realizedObject as Player).MaxFoodInStomach - (abs.realizedObject as Player).CurrentFood;
-					(abs.realizedObject as Player).SetMalnourished(false);
-					(abs.realizedObject as Player).AddFood(Mathf.Max(0, val));
-					(abs.realizedObject as Player).SuperHardSetPosition(pos + Custom.RNV());
+					int foodNeeded = npc.MaxFoodInStomach - npc.CurrentFood;
+					npc.SetMalnourished(false);
+					npc.AddFood(Mathf.Max(0, foodNeeded));
+					npc.SuperHardSetPosition(pos + Custom.RNV());
 				}
 				else
 				{ // anything that isn't a slugcat should be grabbed and plonked down somewhere. 
